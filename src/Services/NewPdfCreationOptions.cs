@@ -1,0 +1,9 @@
+namespace IxmeTo.Services;
+
+/// <summary>
+/// Options for PDF creation.
+/// </summary>
+public sealed record NewPdfCreationOptions(
+    bool AutoFitExcelColumns = true,
+    bool FitExcelToPageWidth = true,
+    bool AutoOrientExcelPages = true);
