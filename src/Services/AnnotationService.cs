@@ -186,7 +186,7 @@ public sealed class AnnotationService : IAnnotationService
         }
     }
 
-    private static IEnumerable<string> BuildWrappedLines(XGraphics gfx, string content, XFont font, double maxWidth)
+    internal static IEnumerable<string> BuildWrappedLines(XGraphics gfx, string content, XFont font, double maxWidth)
     {
         // Only CRLF is normalised, so a lone CR stays inside the text.
         var normalized = content.Replace("\r\n", "\n");

@@ -1,0 +1,7 @@
+using CommunityToolkit.Mvvm.ComponentModel;
+
+namespace IxmeTo.ViewModels;
+
+public abstract class ViewModelBase : ObservableObject
+{
+}

@@ -1,0 +1,82 @@
+using Avalonia.Headless.XUnit;
+using IxmeTo.ViewModels;
+using Xunit;
+
+namespace IxmeTo.Tests;
+
+public class ViewerTests
+{
+    private static (MainWindowViewModel Vm, string Path) OpenThreePages()
+    {
+        var vm = new MainWindowViewModel();
+        string path = TestApp.MakePdf(TestApp.TempFolder(), ["one", "two", "three"], [(300, 400), (595, 842), (842, 595)]);
+        vm.OpenFile(path);
+        return (vm, path);
+    }
+
+    [AvaloniaFact]
+    public async Task OpenShowsPagesTitleAndRendersAtZoom()
+    {
+        var (vm, path) = OpenThreePages();
+        Assert.Equal(3, vm.PageCount);
+        Assert.Equal("1 / 3", vm.PageLabel);
+        Assert.Equal("IxmeTo - " + Path.GetFileName(path), vm.Title);
+
+        await vm.RenderCurrentPageAsync();
+        Assert.Equal(new Avalonia.PixelSize(300, 400), vm.CurrentPageImage!.PixelSize);
+        vm.ZoomLevel = 2;
+        await vm.RenderCurrentPageAsync();
+        Assert.Equal(new Avalonia.PixelSize(600, 800), vm.CurrentPageImage!.PixelSize);
+        Assert.Equal("200%", vm.ZoomLabel);
+
+        vm.CloseDocumentCommand.Execute(null);
+        Assert.True(vm.HasNoDocument);
+    }
+
+    [AvaloniaFact]
+    public void NavigationStopsAtBothEndsAndClampsOutOfRange()
+    {
+        var (vm, _) = OpenThreePages();
+        Assert.False(vm.PrevPageCommand.CanExecute(null));
+        Assert.False(vm.FirstPageCommand.CanExecute(null));
+        vm.NextPageCommand.Execute(null);
+        Assert.Equal("2 / 3", vm.PageLabel);
+        Assert.Equal(300 + 48, vm.PreviousPageWorkAreaWidth);
+        vm.LastPageCommand.Execute(null);
+        Assert.Equal(2, vm.CurrentPageIndex);
+        Assert.False(vm.NextPageCommand.CanExecute(null));
+        Assert.False(vm.HasNextPage);
+
+        vm.CurrentPageIndex = 7;
+        Assert.Equal(2, vm.CurrentPageIndex);
+        vm.CurrentPageIndex = -1;
+        Assert.Equal(2, vm.CurrentPageIndex);
+    }
+
+    [AvaloniaFact]
+    public void ZoomStepsStayInRangeAndFitFillsViewport()
+    {
+        var (vm, _) = OpenThreePages();
+        for (int i = 0; i < 20; i++) vm.ZoomInCommand.Execute(null);
+        Assert.Equal(4, vm.ZoomLevel);
+        for (int i = 0; i < 20; i++) vm.ZoomOutCommand.Execute(null);
+        Assert.Equal(0.25, vm.ZoomLevel);
+
+        vm.ViewportWidth = 600;
+        vm.ViewportHeight = 600;
+        vm.ZoomFitCommand.Execute(null);
+        Assert.Equal(1.5, vm.ZoomLevel);
+    }
+
+    [AvaloniaFact]
+    public void NonPdfIsRefusedAndDocumentKept()
+    {
+        var (vm, _) = OpenThreePages();
+        var document = vm.Document;
+        string bogus = Path.Combine(TestApp.TempFolder(), "bogus.pdf");
+        File.WriteAllText(bogus, "not a pdf");
+        vm.OpenFile(bogus);
+        Assert.Same(document, vm.Document);
+        Assert.Contains("açılamadı", vm.StatusMessage);
+    }
+}
