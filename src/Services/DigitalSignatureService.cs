@@ -94,7 +94,7 @@ public sealed class DigitalSignatureService : IDigitalSignatureService
 
             // Detached PKCS#7 signature using the loaded key and a one-certificate chain.
             appearance.SetCrypto(keyParam, new[] { cert }, null,
-                new PdfName("adbe.pkcs7.detached"));
+                PdfSignatureAppearance.VerisignSigned);
 
             // Close writes the signed file. Clearing the field stops the finally block from
             // closing it a second time.

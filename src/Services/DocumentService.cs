@@ -124,10 +124,10 @@ public sealed class DocumentService : IDocumentService
             doc.Save(outputPath);
             return;
         }
+        document.PageCount = doc.PageCount;
         using var output = new MemoryStream();
         doc.Save(output);
         document.Content = output.ToArray();
-        document.PageCount = doc.PageCount;
         document.IsModified = true;
     }
 }

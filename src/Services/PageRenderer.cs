@@ -11,7 +11,7 @@ namespace IxmeTo.Services;
 public static class PageRenderer
 {
     public static SKBitmap Render(byte[] pdf, int pageIndex, double zoom) =>
-        Conversion.ToImage(pdf, pageIndex, options: new RenderOptions(Dpi: Math.Max(1, (int)Math.Round(72 * zoom)), WithAnnotations: true));
+        Conversion.ToImage(pdf, pageIndex, options: new RenderOptions(Dpi: Math.Max(1, (int)Math.Round(72 * zoom)), WithAnnotations: true, BackgroundColor: SKColors.White));
 
     public static Bitmap RenderBitmap(byte[] pdf, int pageIndex, double zoom)
     {

@@ -162,7 +162,10 @@ public sealed partial class MainWindowViewModel
         {
             var items = await Task.Run(() => Enumerable.Range(0, count)
                 .Select(i => new ThumbnailItem(i, PageRenderer.RenderBitmap(content, i, 0.2))).ToList());
-            if (version == _thumbnailVersion) Thumbnails = new(items);
+            if (version != _thumbnailVersion) return;
+            Thumbnails = new(items);
+            // The thumbnail list selects the current page again once its items are there.
+            OnPropertyChanged(nameof(CurrentPageIndex));
         }
         catch (Exception ex)
         {

@@ -166,7 +166,7 @@ public sealed partial class MainWindowViewModel
             int count = await Task.Run(() =>
             {
                 for (int i = 0; i < PageCount; i++)
-                    PDFtoImage.Conversion.SavePng(Path.Combine(folder, $"{name}_{i + 1}.png"), content, i, options: new PDFtoImage.RenderOptions(Dpi: 144, WithAnnotations: true));
+                    PDFtoImage.Conversion.SavePng(Path.Combine(folder, $"{name}_{i + 1}.png"), content, i, options: new PDFtoImage.RenderOptions(Dpi: 144, WithAnnotations: true, BackgroundColor: SkiaSharp.SKColors.White));
                 return PageCount;
             });
             StatusMessage = $"{count} sayfa PNG olarak kaydedildi: {folder}";

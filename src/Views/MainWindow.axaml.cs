@@ -2,6 +2,7 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Input;
 using Avalonia.Interactivity;
+using Avalonia.Threading;
 using IxmeTo.ViewModels;
 
 namespace IxmeTo.Views;
@@ -38,6 +39,9 @@ public partial class MainWindow : Window
         {
             if (args.PropertyName == nameof(MainWindowViewModel.IsSearchOpen) && ViewModel.IsSearchOpen)
                 SearchBox.Focus();
+            // The previous page stands above the current one: scroll the current page into view.
+            if (args.PropertyName is nameof(MainWindowViewModel.CurrentPageIndex) or nameof(MainWindowViewModel.Document))
+                Dispatcher.UIThread.Post(() => PageScroller.Offset = PageScroller.Offset.WithY(PageView.Bounds.Y), DispatcherPriority.Background);
         };
     }
 

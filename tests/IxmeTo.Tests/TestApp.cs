@@ -11,12 +11,40 @@ namespace IxmeTo.Tests;
 
 public static class TestApp
 {
+    static TestApp() => LiberationFontResolver.Register();
+
     /// <summary>Settings go to a folder of the test run's own, not the user's.</summary>
     public static AppBuilder BuildAvaloniaApp()
     {
         Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Directory.CreateTempSubdirectory("ixmeto_config").FullName);
-        LiberationFontResolver.Register();
         return AppBuilder.Configure<App>().UseSkia().UseHeadless(new AvaloniaHeadlessPlatformOptions { UseHeadlessDrawing = false });
+    }
+
+    /// <summary>A view model shown in a MainWindow, as the program joins them (pickers, clipboard).</summary>
+    public static (IxmeTo.ViewModels.MainWindowViewModel Vm, IxmeTo.Views.MainWindow Window) ShowWindow(string? pdf = null)
+    {
+        var vm = new IxmeTo.ViewModels.MainWindowViewModel();
+        var window = new IxmeTo.Views.MainWindow { DataContext = vm };
+        window.Show();
+        if (pdf != null) vm.OpenFile(pdf);
+        return (vm, window);
+    }
+
+    public static string MakePng(string folder, int width, int height)
+    {
+        using var bitmap = new SkiaSharp.SKBitmap(width, height);
+        bitmap.Erase(SkiaSharp.SKColors.Red);
+        string path = Path.Combine(folder, $"img{Guid.NewGuid():N}.png");
+        using (var data = bitmap.Encode(SkiaSharp.SKEncodedImageFormat.Png, 100))
+            File.WriteAllBytes(path, data.ToArray());
+        return path;
+    }
+
+    /// <summary>The text of each page, read by PdfPig.</summary>
+    public static string[] PageTexts(string pdf)
+    {
+        using var doc = UglyToad.PdfPig.PdfDocument.Open(pdf);
+        return doc.GetPages().Select(p => string.Join(" ", p.GetWords().Select(w => w.Text))).ToArray();
     }
 
     public static string TempFolder() => Directory.CreateTempSubdirectory("ixmeto_test").FullName;

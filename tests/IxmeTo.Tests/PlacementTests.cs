@@ -1,0 +1,83 @@
+using Avalonia;
+using Avalonia.Headless.XUnit;
+using IxmeTo.ViewModels;
+using IxmeTo.Views;
+using Xunit;
+
+namespace IxmeTo.Tests;
+
+public class PlacementTests
+{
+    private static (MainWindowViewModel Vm, string Folder) OpenTwo()
+    {
+        string folder = TestApp.TempFolder();
+        var vm = new MainWindowViewModel();
+        vm.OpenFile(TestApp.MakePdf(folder, ["", ""]));
+        return (vm, folder);
+    }
+
+    private static string Save(MainWindowViewModel vm, string folder)
+    {
+        string saved = Path.Combine(folder, $"saved{Guid.NewGuid():N}.pdf");
+        vm.SaveDocumentAs(saved);
+        return saved;
+    }
+
+    [AvaloniaFact]
+    public void TextPlacementIsWrittenAtItsPosition()
+    {
+        var (vm, folder) = OpenTwo();
+        vm.AddTextCommand.Execute(null);
+        vm.AddTextPlacement(new Point(100, 200), "");
+        Assert.Empty(vm.Document!.Placements);
+        vm.AddTextPlacement(new Point(100, 200), "MerhabaDunya");
+
+        using var doc = UglyToad.PdfPig.PdfDocument.Open(Save(vm, folder));
+        var word = Assert.Single(doc.GetPage(1).GetWords());
+        Assert.Equal("MerhabaDunya", word.Text);
+        Assert.InRange(word.BoundingBox.Left, 99, 104);
+        Assert.InRange(842 - word.BoundingBox.Bottom, 188, 212);
+    }
+
+    [AvaloniaFact]
+    public void MovedAndResizedSignatureIsWrittenThere()
+    {
+        var (vm, folder) = OpenTwo();
+        vm.AddSignaturePlacement(new SignaturePlacementRequest(TestApp.MakePng(folder, 400, 200)));
+        Assert.Equal(vm.Strings.SignatureAddedStatus, vm.StatusMessage);
+        var placement = vm.Document!.Placements.Single();
+        Assert.Equal(160, placement.Width);
+        vm.MovePlacement(placement, 300, 400);
+        vm.ResizePlacement(placement, 50, 25);
+
+        using var doc = UglyToad.PdfPig.PdfDocument.Open(Save(vm, folder));
+        var image = Assert.Single(doc.GetPage(1).GetImages()).Bounds;
+        Assert.Equal((300, 842 - 425, 50, 25), (Math.Round(image.Left), Math.Round(image.Bottom), Math.Round(image.Width), Math.Round(image.Height)));
+        Assert.Empty(doc.GetPage(2).GetImages());
+    }
+
+    [AvaloniaFact]
+    public void SmartDeleteRemovesSelectionOrElseThePage()
+    {
+        var (vm, _) = OpenTwo();
+        vm.AddDateCommand.Execute(null);
+        Assert.Equal(DateTime.Now.ToString("dd.MM.yyyy"), vm.Document!.Placements.Single().Text);
+        vm.SmartDeleteCommand.Execute(null);
+        Assert.Empty(vm.Document.Placements);
+        Assert.Equal(2, vm.PageCount);
+        vm.SmartDeleteCommand.Execute(null);
+        Assert.Equal(1, vm.PageCount);
+    }
+
+    [AvaloniaFact]
+    public void OnlyTheCurrentPagesPlacementsAreDrawn()
+    {
+        var (vm, _) = OpenTwo();
+        vm.AddTextPlacement(new Point(50, 50), "ilk");
+        Assert.Single(vm.CurrentPagePlacements);
+        vm.NextPageCommand.Execute(null);
+        Assert.Empty(vm.CurrentPagePlacements);
+        vm.PrevPageCommand.Execute(null);
+        Assert.Equal("ilk", Assert.Single(vm.CurrentPagePlacements).Model.Text);
+    }
+}

@@ -1,0 +1,49 @@
+using Avalonia;
+using Avalonia.Headless.XUnit;
+using IxmeTo.ViewModels;
+using Xunit;
+
+namespace IxmeTo.Tests;
+
+public class SignatureTests
+{
+    private static readonly string Data = Path.Combine(AppContext.BaseDirectory, "Data");
+
+    private static (MainWindowViewModel Vm, string Output) Open()
+    {
+        string folder = TestApp.TempFolder();
+        var vm = new MainWindowViewModel();
+        vm.OpenFile(TestApp.MakePdf(folder, ["Sozlesme"]));
+        return (vm, Path.Combine(folder, "imzali.pdf"));
+    }
+
+    [AvaloniaFact]
+    public void SignedPdfVerifiesAndKeepsPlacements()
+    {
+        var (vm, output) = Open();
+        vm.AddTextPlacement(new Point(100, 300), "Onaylandi");
+        vm.AddComment(new Point(50, 50), "not");
+
+        Assert.True(vm.SignDocument(output, Path.Combine(Data, "signer.p12"), "test123", "Onay", "Ankara"));
+
+        var reader = new iTextSharp.text.pdf.PdfReader(output);
+        var fields = reader.AcroFields;
+        var signature = fields.VerifySignature(fields.GetSignatureNames()[0]);
+        Assert.True(signature.Verify());
+        Assert.Contains("CN=IxmeTo Test", signature.SigningCertificate.SubjectDN.ToString());
+        reader.Close();
+        Assert.Contains("Onaylandi", TestApp.PageTexts(output)[0]);
+        Assert.Equal(output, vm.Document!.FilePath);
+    }
+
+    [AvaloniaFact]
+    public void WrongPasswordAndExpiredCertificateWriteNothing()
+    {
+        var (vm, output) = Open();
+        Assert.False(vm.SignDocument(output, Path.Combine(Data, "signer.p12"), "yanlis", "", ""));
+        Assert.Contains("okunamadı", vm.StatusMessage);
+        Assert.False(vm.SignDocument(output, Path.Combine(Data, "expired.p12"), "test123", "", ""));
+        Assert.Contains("süresi dolmuş", vm.StatusMessage);
+        Assert.False(File.Exists(output));
+    }
+}
