@@ -1,0 +1,99 @@
+using Avalonia.Headless.XUnit;
+using Avalonia.Media;
+using IxmeTo.ViewModels;
+using Xunit;
+
+namespace IxmeTo.Tests;
+
+public class NotesTests
+{
+    private static MainWindowViewModel Open(string folder)
+    {
+        var vm = new MainWindowViewModel();
+        vm.OpenFile(TestApp.MakePdf(folder, ["Belge"]));
+        return vm;
+    }
+
+    [AvaloniaFact]
+    public void InsertCommandsActAtCaretAndSelection()
+    {
+        var vm = Open(TestApp.TempFolder());
+        vm.NotebookText = "bir\niki";
+        vm.NotesSelectionStart = vm.NotesSelectionEnd = 6;
+        vm.InsertNotesChecklistCommand.Execute(null);
+        vm.InsertNotesHeadingCommand.Execute(null);
+        Assert.Equal("bir\n# ☐ iki", vm.NotebookText);
+
+        (vm.NotesSelectionStart, vm.NotesSelectionEnd) = (0, 3);
+        vm.InsertNotesBoldCommand.Execute(null);
+        Assert.Equal("**bir**\n# ☐ iki", vm.NotebookText);
+        Assert.Equal((2, 5), (vm.NotesSelectionStart, vm.NotesSelectionEnd));
+
+        vm.NotesSelectionStart = vm.NotesSelectionEnd = 0;
+        vm.InsertNotesItalicCommand.Execute(null);
+        Assert.StartsWith("***", vm.NotebookText);
+        Assert.Equal((1, 1), (vm.NotesSelectionStart, vm.NotesSelectionEnd));
+
+        vm.NotesSelectionStart = vm.NotesSelectionEnd = 3;
+        vm.InsertNotesTableCommand.Execute(null);
+        Assert.Equal(3, vm.NotebookText.Split('\n').Count(line => line.StartsWith("|") && line.Count(c => c == '|') == 4));
+    }
+
+    [AvaloniaFact]
+    public void NotebookXamlRestoresTextFontAndAlignment()
+    {
+        var vm = Open(TestApp.TempFolder());
+        vm.NotebookText = "ilk <satır>\nikinci";
+        vm.SelectedNotebookFontFamily = "Liberation Serif";
+        vm.SetNotebookAlignmentCommand.Execute("Center");
+
+        var other = Open(TestApp.TempFolder());
+        other.NotebookXaml = vm.NotebookXaml;
+        Assert.Equal(("ilk <satır>\nikinci", "Liberation Serif", TextAlignment.Center),
+            (other.NotebookText, other.SelectedNotebookFontFamily, other.NotebookAlignment));
+    }
+
+    [AvaloniaFact]
+    public void NotesGoIntoTheDocumentAndIntoTheirOwnPdf()
+    {
+        var vm = Open(TestApp.TempFolder());
+        vm.NotebookText = "Toplanti notu\nikinci satir";
+        vm.SaveNotesToDocumentCommand.Execute(null);
+        Assert.Equal(2, vm.PageCount);
+        Assert.Equal(1, vm.CurrentPageIndex);
+        Assert.Contains("Toplanti notu", TestApp.PageTexts(SavedCopy(vm))[1]);
+
+        using var notes = UglyToad.PdfPig.PdfDocument.Open(vm.SaveNotesPdf());
+        Assert.Contains("ikinci satir", string.Join(" ", notes.GetPage(1).GetWords().Select(w => w.Text)));
+        Assert.True(notes.Advanced.TryGetEmbeddedFiles(out var files));
+        Assert.StartsWith("%PDF", System.Text.Encoding.ASCII.GetString(files.Single().Bytes.ToArray(), 0, 4));
+    }
+
+    private static string SavedCopy(MainWindowViewModel vm)
+    {
+        string path = Path.Combine(TestApp.TempFolder(), "copy.pdf");
+        vm.SaveDocumentAs(path);
+        return path;
+    }
+
+    [AvaloniaFact]
+    public void WorkspaceRoundTripAndDirtyFlag()
+    {
+        string folder = TestApp.TempFolder(), hll = Path.Combine(folder, "calisma.hll");
+        var vm = Open(folder);
+        vm.NotebookText = "not";
+        Assert.True(vm.HasUnsavedWorkspaceChanges);
+        vm.SetNotebookAlignmentCommand.Execute("Right");
+        vm.SaveWorkspaceAs(hll);
+        Assert.False(vm.HasUnsavedWorkspaceChanges);
+        Assert.True(vm.HasWorkspaceFile);
+
+        var reopened = new MainWindowViewModel();
+        reopened.OpenFile(hll);
+        Assert.Equal(("not", TextAlignment.Right, 1), (reopened.NotebookText, reopened.NotebookAlignment, reopened.PageCount));
+        Assert.Contains("Belge", TestApp.PageTexts(reopened.Document!.FilePath)[0]);
+        Assert.False(reopened.HasUnsavedWorkspaceChanges);
+        reopened.NotebookText = "not 2";
+        Assert.True(reopened.HasUnsavedWorkspaceChanges);
+    }
+}
