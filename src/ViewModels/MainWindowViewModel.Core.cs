@@ -162,10 +162,7 @@ public sealed partial class MainWindowViewModel
         {
             var items = await Task.Run(() => Enumerable.Range(0, count)
                 .Select(i => new ThumbnailItem(i, PageRenderer.RenderBitmap(content, i, 0.2))).ToList());
-            if (version != _thumbnailVersion) return;
-            Thumbnails = new(items);
-            // The thumbnail list selects the current page again once its items are there.
-            OnPropertyChanged(nameof(CurrentPageIndex));
+            if (version == _thumbnailVersion) Thumbnails = new(items);
         }
         catch (Exception ex)
         {
@@ -201,13 +198,21 @@ public sealed partial class MainWindowViewModel
             var model = _documentService.Open(path);
             _workspacePath = null;
             CurrentPageIndex = 0;
-            Document = model;
+            ShowDocument(model);
             StatusMessage = $"{Path.GetFileName(path)} açıldı";
         }
         catch (Exception ex)
         {
             StatusMessage = "Dosya açılamadı: " + ex.Message;
         }
+    }
+
+    /// <summary>Sets Document and the page sizes and placements that depend on it.</summary>
+    private void ShowDocument(PdfDocumentModel? model)
+    {
+        Document = model;
+        NotifyDisplayChanged();
+        RefreshCurrentPagePlacements();
     }
 
     [RelayCommand]
@@ -220,7 +225,7 @@ public sealed partial class MainWindowViewModel
     [RelayCommand(CanExecute = nameof(HasDocument))]
     private void CloseDocument()
     {
-        Document = null;
+        ShowDocument(null);
         CurrentPageIndex = 0;
         StatusMessage = Strings.Ready;
     }

@@ -83,7 +83,7 @@ public sealed partial class MainWindowViewModel
         {
             _documentService.SaveCopy(Document!, path);
             int page = CurrentPageIndex;
-            Document = _documentService.Open(path);
+            ShowDocument(_documentService.Open(path));
             CurrentPageIndex = Math.Min(page, PageCount - 1);
             StatusMessage = $"Kaydedildi: {Path.GetFileName(path)}";
         }

@@ -42,6 +42,9 @@ public partial class MainWindow : Window
             // The previous page stands above the current one: scroll the current page into view.
             if (args.PropertyName is nameof(MainWindowViewModel.CurrentPageIndex) or nameof(MainWindowViewModel.Document))
                 Dispatcher.UIThread.Post(() => PageScroller.Offset = PageScroller.Offset.WithY(PageView.Bounds.Y), DispatcherPriority.Background);
+            // New thumbnails clear the list's selection: mark the current page again.
+            if (args.PropertyName == nameof(MainWindowViewModel.Thumbnails))
+                Dispatcher.UIThread.Post(() => ThumbnailList.SelectedIndex = ViewModel.CurrentPageIndex);
         };
     }
 

@@ -21,6 +21,7 @@ public class ViewerTests
         Assert.Equal(3, vm.PageCount);
         Assert.Equal("1 / 3", vm.PageLabel);
         Assert.Equal("IxmeTo - " + Path.GetFileName(path), vm.Title);
+        Assert.Equal((300, 400), (vm.PageWidth, vm.PageHeight));
 
         await vm.RenderCurrentPageAsync();
         Assert.Equal(new Avalonia.PixelSize(300, 400), vm.CurrentPageImage!.PixelSize);
