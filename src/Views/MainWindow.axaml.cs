@@ -38,7 +38,7 @@ public partial class MainWindow : Window
         ViewModel.PropertyChanged += (_, args) =>
         {
             if (args.PropertyName == nameof(MainWindowViewModel.IsSearchOpen) && ViewModel.IsSearchOpen)
-                SearchBox.Focus();
+                Dispatcher.UIThread.Post(() => SearchBox.Focus());
             // The previous page stands above the current one: scroll the current page into view.
             if (args.PropertyName is nameof(MainWindowViewModel.CurrentPageIndex) or nameof(MainWindowViewModel.Document))
                 Dispatcher.UIThread.Post(() => PageScroller.Offset = PageScroller.Offset.WithY(PageView.Bounds.Y), DispatcherPriority.Background);

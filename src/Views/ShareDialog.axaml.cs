@@ -41,7 +41,6 @@ namespace IxmeTo.Views
         public ShareDialog()
         {
             AvaloniaXamlLoader.Load(this);
-            DataContext = this;
         }
 
         public ShareDialog(string filePath) : this()
@@ -53,6 +52,7 @@ namespace IxmeTo.Views
             using var qr = QRCodeGenerator.GenerateQrCode(Url, QRCodeGenerator.ECCLevel.M);
             QrPng = new PngByteQRCode(qr).GetGraphic(8);
             QrImage = new Avalonia.Media.Imaging.Bitmap(new MemoryStream(QrPng));
+            DataContext = this;
             _ = ServeAsync();
         }
 
