@@ -149,6 +149,8 @@ public sealed partial class MainWindowViewModel : ViewModelBase
 
     partial void OnViewportWidthChanged(double value)
     {
+        OnPropertyChanged(nameof(PreviousPageWorkAreaWidth));
+        OnPropertyChanged(nameof(NextPageWorkAreaWidth));
     }
     partial void OnViewportHeightChanged(double value)
     {
@@ -273,5 +275,6 @@ public sealed partial class MainWindowViewModel : ViewModelBase
 
     partial void OnSelectedNotebookFontFamilyChanged(string value)
     {
+        SyncNotebookXaml();
     }
 }

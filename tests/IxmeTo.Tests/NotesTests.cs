@@ -44,8 +44,8 @@ public class NotesTests
     {
         var vm = Open(TestApp.TempFolder());
         vm.NotebookText = "ilk <satır>\nikinci";
-        vm.SelectedNotebookFontFamily = "Liberation Serif";
         vm.SetNotebookAlignmentCommand.Execute("Center");
+        vm.SelectedNotebookFontFamily = "Liberation Serif";
 
         var other = Open(TestApp.TempFolder());
         other.NotebookXaml = vm.NotebookXaml;
