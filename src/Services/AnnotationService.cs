@@ -54,7 +54,7 @@ public sealed class AnnotationService : IAnnotationService
             var page = doc.Pages[pageIndex];
 
             // Vurgu/Çizim/Kalem önce
-            using (var gfx = XGraphics.FromPdfPage(page, XGraphicsPdfPageOptions.Append))
+            using (var gfx = ShownPageGraphics(page))
             {
                 foreach (var ann in list)
                 {
@@ -87,6 +87,27 @@ public sealed class AnnotationService : IAnnotationService
         }
 
         doc.Save(outputPath);
+    }
+
+    /// <summary>
+    /// Graphics in the points of the page as shown (y from the top): on a page with /Rotate they
+    /// are turned back onto the unrotated page, so marks land where they were made.
+    /// </summary>
+    internal static XGraphics ShownPageGraphics(PdfPage page)
+    {
+        var gfx = XGraphics.FromPdfPage(page, XGraphicsPdfPageOptions.Append);
+        gfx.MultiplyTransform(ShownToPage(page));
+        return gfx;
+    }
+
+    private static XMatrix ShownToPage(PdfPage page)
+    {
+        double width = page.Width.Point, height = page.Height.Point;
+        var (angle, dx, dy) = page.Rotate switch { 90 => (-90, 0, height), 180 => (180, width, height), 270 => (90, width, 0), _ => (0, 0.0, 0.0) };
+        var matrix = XMatrix.Identity;
+        matrix.RotateAppend(angle);
+        matrix.TranslateAppend(dx, dy);
+        return matrix;
     }
 
     private static void DrawHighlight(XGraphics gfx, AnnotationModel a)
@@ -245,10 +266,12 @@ public sealed class AnnotationService : IAnnotationService
         double anchorX = a.AnchorX > 0 ? a.AnchorX : a.X;
         // An anchor of exactly 0 counts as unset and falls back to X/Y.
         double anchorY = a.AnchorY > 0 ? a.AnchorY : a.Y;
-        double llx = anchorX;
-        double ury = pageHeight - anchorY;         // üstten -> alttan
+        var anchor = ShownToPage(page).Transform(new XPoint(anchorX, anchorY));
+        double llx = anchor.X;
+        double ury = pageHeight - anchor.Y;        // üstten -> alttan
         double lly = ury - 22;                     // 22pt ikon
         annotation.Rectangle = new PdfRectangle(new XRect(llx, lly, 22, 22));
+        annotation.Flags = PdfAnnotationFlags.NoRotate; // upright at the anchor on a rotated page
         page.Annotations.Add(annotation);
     }
 

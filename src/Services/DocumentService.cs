@@ -34,7 +34,7 @@ public sealed class DocumentService : IDocumentService
             {
                 foreach (var group in document.Placements.Where(p => p.PageIndex < doc.PageCount).GroupBy(p => p.PageIndex))
                 {
-                    using var gfx = XGraphics.FromPdfPage(doc.Pages[group.Key], XGraphicsPdfPageOptions.Append);
+                    using var gfx = AnnotationService.ShownPageGraphics(doc.Pages[group.Key]);
                     foreach (var p in group)
                         Stamp(gfx, p);
                 }
@@ -89,7 +89,10 @@ public sealed class DocumentService : IDocumentService
     public IReadOnlyList<string> Split(PdfDocumentModel document, string folder)
     {
         string name = Path.GetFileNameWithoutExtension(document.FilePath);
-        using var source = PdfReader.Open(new MemoryStream(document.Content), PdfDocumentOpenMode.Import);
+        string temp = Path.Combine(Path.GetTempPath(), $"ixmeto_split_{Guid.NewGuid():N}.pdf");
+        SaveCopy(document, temp);
+        using var source = PdfReader.Open(new MemoryStream(File.ReadAllBytes(temp)), PdfDocumentOpenMode.Import);
+        File.Delete(temp);
         var paths = new List<string>();
         for (int i = 0; i < source.PageCount; i++)
         {

@@ -1,5 +1,6 @@
 using System.Collections.ObjectModel;
 using Avalonia;
+using Avalonia.Controls;
 using Avalonia.Input;
 using Avalonia.Media.Imaging;
 using CommunityToolkit.Mvvm.ComponentModel;
@@ -177,7 +178,9 @@ public sealed partial class MainWindowViewModel
     public void AddTextPlacement(Point point, string text)
     {
         if (string.IsNullOrWhiteSpace(text)) return;
-        AddPlacement(new PlacementModel { Text = text, X = point.X, Y = point.Y - 12, Width = text.Length * 9 + 8, Height = 24 });
+        using var measure = XGraphics.CreateMeasureContext(new XSize(1, 1), XGraphicsUnit.Point, XPageDirection.Downwards);
+        double width = measure.MeasureString(text, new XFont("Arial", 24 * 0.7)).Width;
+        AddPlacement(new PlacementModel { Text = text, X = point.X, Y = point.Y - 12, Width = Math.Ceiling(width), Height = 24 });
         IsTextMode = false;
     }
 
@@ -264,8 +267,8 @@ public sealed partial class MainWindowViewModel
         RefreshCurrentPagePlacements();
     }
 
-    /// <summary>Delete key: the selected placement, or else the current page.</summary>
-    [RelayCommand(CanExecute = nameof(HasDocument))]
+    /// <summary>Delete key: the selected placement, or else the current page; a focused text box keeps Delete for its text.</summary>
+    [RelayCommand(CanExecute = nameof(CanSmartDelete))]
     private void SmartDelete()
     {
         if (SelectedPlacement != null)
@@ -273,6 +276,8 @@ public sealed partial class MainWindowViewModel
         else if (CanDeletePage)
             DeletePage();
     }
+
+    private bool CanSmartDelete => HasDocument && Owner?.FocusManager?.GetFocusedElement() is not TextBox;
 
     partial void OnSelectedPlacementChanged(PlacementModel? value) => RefreshCurrentPagePlacements();
 
@@ -292,23 +297,25 @@ public sealed partial class MainWindowViewModel
     }
 
     /// <summary>
-    /// The area of the current page as shown, at the zoom, as a PNG on the clipboard; returns
-    /// the PNG and ends screenshot mode.
+    /// The area of the current page as shown, placements included, at the zoom, as a PNG on the
+    /// clipboard; returns the PNG and ends screenshot mode. An area with no pixels copies nothing.
     /// </summary>
     public async Task<byte[]?> CaptureScreenshotAsync(Rect area)
     {
         try
         {
-            var (content, index, zoom) = (DisplayContent, CurrentPageIndex, ZoomLevel);
+            var (content, index, zoom) = (File.ReadAllBytes(SaveTemporaryCopy()), CurrentPageIndex, ZoomLevel);
             var png = await Task.Run(() =>
             {
                 using var page = PageRenderer.Render(content, index, zoom);
                 var pixels = SKRectI.Intersect(new SKRectI((int)(area.X * zoom), (int)(area.Y * zoom), (int)(area.Right * zoom), (int)(area.Bottom * zoom)), new SKRectI(0, 0, page.Width, page.Height));
+                if (pixels.Width <= 0 || pixels.Height <= 0) return null;
                 using var part = new SKBitmap(pixels.Width, pixels.Height);
                 page.ExtractSubset(part, pixels);
                 using var data = part.Encode(SKEncodedImageFormat.Png, 100);
                 return data.ToArray();
             });
+            if (png == null) return null;
             var data = new DataObject();
             data.Set("image/png", png);
             await Owner!.Clipboard!.SetDataObjectAsync(data);

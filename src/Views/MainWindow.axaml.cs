@@ -53,6 +53,7 @@ public partial class MainWindow : Window
         var vm = ViewModel;
         var point = e.GetPosition(PageSurface);
         vm.IsNotesPanelOpen = false;
+        FocusManager?.ClearFocus(); // Delete now acts on the page, not on the search box
         e.Pointer.Capture(PageSurface);
         var placement = vm.IsEraserMode ? null : vm.PlacementAt(point);
         if (placement != null)

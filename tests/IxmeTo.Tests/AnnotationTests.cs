@@ -33,24 +33,30 @@ public class AnnotationTests
         return (inside, outside);
     }
 
-    [AvaloniaFact]
-    public async Task EachMarkIsDrawnWhereItWasMade()
+    /// <summary>On a rotated page the points are those of the page as shown.</summary>
+    [AvaloniaTheory, InlineData(false), InlineData(true)]
+    public async Task EachMarkIsDrawnWhereItWasMade(bool rotated)
     {
         Point[] drag = [new(100, 100), new(150, 130), new(200, 160)];
-        var marks = new (string Name, Func<MainWindowViewModel, Task> Make)[]
+        SKRectI dragged = new(100, 100, 200, 160);
+        int width = rotated ? 842 : 595;
+        var marks = new (string Name, Func<MainWindowViewModel, Task> Make, SKRectI Area)[]
         {
-            ("highlight", vm => { vm.IsHighlightMode = true; return vm.PageDraggedAsync(drag); }),
-            ("rectangle", vm => { vm.SetDrawingShapeCommand.Execute("Rectangle"); return vm.PageDraggedAsync(drag); }),
-            ("ellipse", vm => { vm.SetDrawingShapeCommand.Execute("Ellipse"); return vm.PageDraggedAsync(drag); }),
-            ("line", vm => { vm.SetDrawingShapeCommand.Execute("Line"); return vm.PageDraggedAsync(drag); }),
-            ("pencil", vm => { vm.IsPencilMode = true; return vm.PageDraggedAsync(drag); }),
-            ("callout", vm => { vm.AddCallout(new Point(100, 130), "Bak"); return Task.CompletedTask; }),
+            ("highlight", vm => { vm.IsHighlightMode = true; return vm.PageDraggedAsync(drag); }, dragged),
+            ("rectangle", vm => { vm.SetDrawingShapeCommand.Execute("Rectangle"); return vm.PageDraggedAsync(drag); }, dragged),
+            ("ellipse", vm => { vm.SetDrawingShapeCommand.Execute("Ellipse"); return vm.PageDraggedAsync(drag); }, dragged),
+            ("line", vm => { vm.SetDrawingShapeCommand.Execute("Line"); return vm.PageDraggedAsync(drag); }, dragged),
+            ("pencil", vm => { vm.IsPencilMode = true; return vm.PageDraggedAsync(drag); }, dragged),
+            ("callout", vm => { vm.AddCallout(new Point(100, 130), "Bak"); return Task.CompletedTask; }, new(100, 95, 304, 165)),
+            ("comment", vm => { vm.AddComment(new Point(100, 100), "Not"); return Task.CompletedTask; }, new(100, 100, 122, 122)),
+            ("text", vm => { vm.AddTextPlacement(new Point(100, 130), "Metin"); return Task.CompletedTask; }, new(100, 118, 150, 142)),
+            ("date", vm => { vm.AddDateCommand.Execute(null); return Task.CompletedTask; }, new(width - 130, 30, width - 30, 50)),
         };
-        foreach (var (name, make) in marks)
+        foreach (var (name, make, area) in marks)
         {
             var vm = OpenBlank();
+            if (rotated) vm.RotatePageCommand.Execute(null);
             await make(vm);
-            var area = name == "callout" ? new SKRectI(100, 95, 304, 165) : new SKRectI(100, 100, 200, 160);
             var (inside, outside) = InkAfterSave(vm, area);
             Assert.True(inside > 50, $"{name}: {inside} pixels inside");
             Assert.True(outside == 0, $"{name}: {outside} pixels outside");
@@ -91,14 +97,19 @@ public class AnnotationTests
     [AvaloniaFact]
     public async Task ScreenshotPutsTheDraggedAreaOnTheClipboard()
     {
-        var (vm, window) = TestApp.ShowWindow(TestApp.MakePdf(TestApp.TempFolder(), ["Metin"]));
+        var (vm, window) = TestApp.ShowWindow(TestApp.MakePdf(TestApp.TempFolder(), [""]));
+        vm.AddTextPlacement(new Point(60, 80), "Metin");
         vm.ZoomLevel = 2;
         vm.ToggleScreenshotModeCommand.Execute(null);
+        Assert.Null(await vm.CaptureScreenshotAsync(new Rect(50, 60, 100, 0)));
+        Assert.True(vm.IsScreenshotMode);
+        Assert.DoesNotContain(vm.Strings.CopyFailed, vm.StatusMessage);
         await vm.PageDraggedAsync([new Point(50, 60), new Point(150, 100)]);
 
         var png = (byte[])(await window.Clipboard!.GetDataAsync("image/png"))!;
         using var image = SKBitmap.Decode(png);
         Assert.Equal((200, 80), (image.Width, image.Height));
+        Assert.Contains(image.Pixels, pixel => pixel.Red < 100);
         Assert.False(vm.IsScreenshotMode);
     }
 }

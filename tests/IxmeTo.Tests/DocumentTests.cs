@@ -81,6 +81,7 @@ public class DocumentTests
     public async Task SplitAndExportWriteOneFileAPage()
     {
         var (vm, _) = OpenThree();
+        vm.AddTextPlacement(new Point(100, 300), "EK");
         string split = TestApp.TempFolder(), export = TestApp.TempFolder();
         vm.SplitDocument(split);
         await vm.ExportPagesAsync(export);
@@ -92,6 +93,7 @@ public class DocumentTests
             Assert.Equal(1, page.PageCount);
             Assert.True(File.Exists(Path.Combine(export, $"{name}_{n}.png")));
         }
+        Assert.Contains("EK", TestApp.PageTexts(Path.Combine(split, $"{name}_1.pdf"))[0]);
         Assert.Equal(3, Directory.GetFiles(split).Length);
     }
 

@@ -1,5 +1,8 @@
 using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
+using Avalonia.Input;
 using IxmeTo.ViewModels;
 using IxmeTo.Views;
 using Xunit;
@@ -30,12 +33,14 @@ public class PlacementTests
         vm.AddTextCommand.Execute(null);
         vm.AddTextPlacement(new Point(100, 200), "");
         Assert.Empty(vm.Document!.Placements);
-        vm.AddTextPlacement(new Point(100, 200), "MerhabaDunya");
+        vm.AddTextPlacement(new Point(100, 200), "MERHABADUNYA");
+        double right = 100 + vm.Document.Placements.Single().Width;
 
         using var doc = UglyToad.PdfPig.PdfDocument.Open(Save(vm, folder));
         var word = Assert.Single(doc.GetPage(1).GetWords());
-        Assert.Equal("MerhabaDunya", word.Text);
+        Assert.Equal("MERHABADUNYA", word.Text);
         Assert.InRange(word.BoundingBox.Left, 99, 104);
+        Assert.InRange(right - word.BoundingBox.Right, 0, 3);
         Assert.InRange(842 - word.BoundingBox.Bottom, 188, 212);
     }
 
@@ -66,6 +71,25 @@ public class PlacementTests
         Assert.Empty(vm.Document.Placements);
         Assert.Equal(2, vm.PageCount);
         vm.SmartDeleteCommand.Execute(null);
+        Assert.Equal(1, vm.PageCount);
+    }
+
+    [AvaloniaFact]
+    public void DeleteInATextBoxEditsTheTextNotThePage()
+    {
+        var (vm, window) = TestApp.ShowWindow(TestApp.MakePdf(TestApp.TempFolder(), ["", ""]));
+        vm.OpenSearchCommand.Execute(null);
+        var box = window.FindControl<TextBox>("SearchBox")!;
+        (box.Text, box.CaretIndex) = ("abc", 0);
+        window.UpdateLayout();
+        box.Focus();
+        window.KeyPress(Key.Delete, RawInputModifiers.None, PhysicalKey.Delete, null);
+        Assert.Equal(("bc", 2), (vm.SearchQuery, vm.PageCount));
+
+        var page = window.FindControl<Control>("PageSurface")!.TranslatePoint(new Point(300, 100), window)!.Value;
+        window.MouseDown(page, MouseButton.Left);
+        window.MouseUp(page, MouseButton.Left);
+        window.KeyPress(Key.Delete, RawInputModifiers.None, PhysicalKey.Delete, null);
         Assert.Equal(1, vm.PageCount);
     }
 
