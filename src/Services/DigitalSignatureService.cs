@@ -2,6 +2,7 @@ using System.IO;
 using IxmeTo.Models;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
+using iTextSharp.text.pdf.security;
 using Org.BouncyCastle.Crypto;
 using Org.BouncyCastle.Pkcs;
 using Org.BouncyCastle.X509;
@@ -59,7 +60,7 @@ public sealed class DigitalSignatureService : IDigitalSignatureService
         PdfStamper? stamper = null;
         try
         {
-            var (cert, keyParam) = LoadP12(p12Path, password);
+            var (cert, _) = LoadP12(p12Path, password);
             reader = new PdfReader(tempSource);
             fileStream = new FileStream(outputPath, FileMode.Create);
             // '\0' keeps the source PDF version.
@@ -92,13 +93,17 @@ public sealed class DigitalSignatureService : IDigitalSignatureService
                 $"Tarih: {DateTime.Now:yyyy-MM-dd HH:mm}" +
                 (string.IsNullOrEmpty(reason) ? "" : "\nSebep: " + reason);
 
-            // Detached PKCS#7 signature using the loaded key and a one-certificate chain.
-            appearance.SetCrypto(keyParam, new[] { cert }, null,
-                PdfSignatureAppearance.VerisignSigned);
+            appearance.Layer2Font = new Font(BaseFont.CreateFont(
+                Path.Combine(LiberationFontResolver.Folder, "LiberationSans-Regular.ttf"), BaseFont.IDENTITY_H, BaseFont.EMBEDDED));
 
-            // Close writes the signed file. Clearing the field stops the finally block from
-            // closing it a second time.
-            stamper.Close();
+            // Detached PKCS#7 signature with SHA-256, using the .p12's key and a one-certificate
+            // chain.
+            using var signer = System.Security.Cryptography.X509Certificates.X509CertificateLoader.LoadPkcs12FromFile(p12Path, password);
+            MakeSignature.SignDetached(appearance, new X509Certificate2Signature(signer, DigestAlgorithms.Sha256),
+                new[] { cert }, null, null, null, 0, CryptoStandard.Cms);
+
+            // SignDetached closes the stamper, which writes the signed file. Clearing the field
+            // stops the finally block from closing it a second time.
             stamper = null;
         }
         finally

@@ -8,7 +8,7 @@ namespace IxmeTo.Services;
 /// </summary>
 public sealed class LiberationFontResolver : IFontResolver
 {
-    private const string Folder = "/usr/share/fonts/truetype/liberation";
+    internal const string Folder = "/usr/share/fonts/truetype/liberation";
 
     public static void Register()
     {

@@ -30,6 +30,7 @@ public class SignatureTests
         var fields = reader.AcroFields;
         var signature = fields.VerifySignature(fields.GetSignatureNames()[0]);
         Assert.True(signature.Verify());
+        Assert.Equal("SHA256", signature.GetHashAlgorithm());
         Assert.Contains("CN=IxmeTo Test", signature.SigningCertificate.SubjectDN.ToString());
         reader.Close();
         Assert.Contains("Onaylandi", TestApp.PageTexts(output)[0]);
