@@ -3,8 +3,9 @@ using PdfSharp.Fonts;
 namespace IxmeTo.Services;
 
 /// <summary>
-/// PDFsharp on Linux finds no fonts by itself: every family, Arial included, is mapped to the
-/// Liberation Sans files of the fonts-liberation package.
+/// PDFsharp on Linux finds no fonts by itself: "Liberation Serif" and "Liberation Mono" are mapped
+/// to their own files of the fonts-liberation package, every other family, Arial included, to
+/// Liberation Sans.
 /// </summary>
 public sealed class LiberationFontResolver : IFontResolver
 {
@@ -17,7 +18,7 @@ public sealed class LiberationFontResolver : IFontResolver
     }
 
     public FontResolverInfo ResolveTypeface(string familyName, bool bold, bool italic) =>
-        new((bold, italic) switch
+        new((familyName is "Liberation Serif" or "Liberation Mono" ? familyName.Replace(" ", "") : "LiberationSans") + "-" + (bold, italic) switch
         {
             (true, true) => "BoldItalic",
             (true, false) => "Bold",
@@ -26,5 +27,5 @@ public sealed class LiberationFontResolver : IFontResolver
         });
 
     public byte[] GetFont(string faceName) =>
-        File.ReadAllBytes(Path.Combine(Folder, $"LiberationSans-{faceName}.ttf"));
+        File.ReadAllBytes(Path.Combine(Folder, faceName + ".ttf"));
 }

@@ -21,12 +21,14 @@ public sealed partial class MainWindowViewModel
     [ObservableProperty] private bool _isNotesPanelOpen;
     [ObservableProperty] private string _notebookText = string.Empty;
     [ObservableProperty] private string _notebookXaml = string.Empty;
-    [ObservableProperty] private string _selectedNotebookFontFamily = "Liberation Sans";
+    [ObservableProperty, NotifyPropertyChangedFor(nameof(NotebookFontFamily))] private string _selectedNotebookFontFamily = "Liberation Sans";
     [ObservableProperty] private TextAlignment _notebookAlignment = TextAlignment.Left;
     [ObservableProperty] private int _notesSelectionStart;
     [ObservableProperty] private int _notesSelectionEnd;
 
     public IReadOnlyList<string> NotebookFontFamilies { get; } = ["Liberation Sans", "Liberation Serif", "Liberation Mono"];
+    /// <summary>The chosen family for the notebook TextBox: a bound string does not reach its FontFamily.</summary>
+    public FontFamily NotebookFontFamily => new(SelectedNotebookFontFamily);
     public bool HasNotes => !string.IsNullOrWhiteSpace(NotebookText);
     public string NotesCountLabel => $"{NotebookText.Split('\n').Count(line => !string.IsNullOrWhiteSpace(line))} not";
     public bool HasWorkspaceFile => HasDocument && _workspacePath != null;
@@ -110,11 +112,17 @@ public sealed partial class MainWindowViewModel
     {
         if (_syncingNotebook || string.IsNullOrEmpty(newValue)) return;
         _syncingNotebook = true;
-        var root = XElement.Parse(newValue);
-        SelectedNotebookFontFamily = (string?)root.Attribute("FontFamily") ?? SelectedNotebookFontFamily;
-        NotebookAlignment = Enum.TryParse<TextAlignment>((string?)root.Attribute("TextAlignment"), out var alignment) ? alignment : TextAlignment.Left;
-        NotebookText = string.Join("\n", root.Elements("Paragraph").Select(p => p.Value));
-        _syncingNotebook = false;
+        try
+        {
+            var root = XElement.Parse(newValue);
+            SelectedNotebookFontFamily = (string?)root.Attribute("FontFamily") ?? SelectedNotebookFontFamily;
+            NotebookAlignment = Enum.TryParse<TextAlignment>((string?)root.Attribute("TextAlignment"), out var alignment) ? alignment : TextAlignment.Left;
+            NotebookText = string.Join("\n", root.Elements("Paragraph").Select(p => p.Value));
+        }
+        finally
+        {
+            _syncingNotebook = false;
+        }
     }
 
     /// <summary>

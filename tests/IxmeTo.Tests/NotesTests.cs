@@ -1,5 +1,12 @@
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
+using Avalonia.Input;
 using Avalonia.Media;
+using Avalonia.VisualTree;
+using IxmeTo.Models;
+using IxmeTo.Services;
 using IxmeTo.ViewModels;
 using Xunit;
 
@@ -40,6 +47,26 @@ public class NotesTests
     }
 
     [AvaloniaFact]
+    public void PanelButtonsKeepTheSelectionAndTheBoxShowsTheFont()
+    {
+        var (vm, window) = TestApp.ShowWindow(TestApp.MakePdf(TestApp.TempFolder(), ["Belge"]));
+        vm.ToggleNotesPanelCommand.Execute(null);
+        window.UpdateLayout();
+        var box = window.GetVisualDescendants().OfType<TextBox>().Single(t => t.AcceptsReturn);
+        box.Text = "beta line";
+        box.Focus();
+        (box.SelectionStart, box.SelectionEnd) = (5, 9);
+        var bold = window.GetVisualDescendants().OfType<Button>().Single(b => b.Content as string == "B");
+        var at = bold.TranslatePoint(new Point(5, 5), window)!.Value;
+        window.MouseDown(at, MouseButton.Left);
+        window.MouseUp(at, MouseButton.Left);
+        Assert.Equal("beta **line**", vm.NotebookText);
+
+        vm.SelectedNotebookFontFamily = "Liberation Mono";
+        Assert.Equal("Liberation Mono", box.FontFamily.Name);
+    }
+
+    [AvaloniaFact]
     public void NotebookXamlRestoresTextFontAndAlignment()
     {
         var vm = Open(TestApp.TempFolder());
@@ -58,6 +85,7 @@ public class NotesTests
     {
         var vm = Open(TestApp.TempFolder());
         vm.NotebookText = "Toplanti notu\nikinci satir";
+        vm.SelectedNotebookFontFamily = "Liberation Mono";
         vm.SaveNotesToDocumentCommand.Execute(null);
         Assert.Equal(2, vm.PageCount);
         Assert.Equal(1, vm.CurrentPageIndex);
@@ -65,6 +93,7 @@ public class NotesTests
 
         using var notes = UglyToad.PdfPig.PdfDocument.Open(vm.SaveNotesPdf());
         Assert.Contains("ikinci satir", string.Join(" ", notes.GetPage(1).GetWords().Select(w => w.Text)));
+        Assert.EndsWith("Liberation Mono", notes.GetPage(1).Letters[0].FontName);
         Assert.True(notes.Advanced.TryGetEmbeddedFiles(out var files));
         Assert.StartsWith("%PDF", System.Text.Encoding.ASCII.GetString(files.Single().Bytes.ToArray(), 0, 4));
     }
@@ -89,6 +118,10 @@ public class NotesTests
         Assert.True(vm.HasWorkspaceFile);
 
         var reopened = new MainWindowViewModel();
+        string broken = Path.Combine(folder, "bozuk.hll");
+        new HllWorkspaceService().SaveWorkspace(broken, vm.Document!.FilePath, new HllWorkspaceModel { NotebookXaml = "<Notebook" });
+        reopened.OpenFile(broken);
+        Assert.Contains("Çalışma açılamadı", reopened.StatusMessage);
         reopened.OpenFile(hll);
         Assert.Equal(("not", TextAlignment.Right, 1), (reopened.NotebookText, reopened.NotebookAlignment, reopened.PageCount));
         Assert.Contains("Belge", TestApp.PageTexts(reopened.Document!.FilePath)[0]);
