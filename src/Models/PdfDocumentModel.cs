@@ -11,5 +11,4 @@ public sealed class PdfDocumentModel
     public int PageCount { get; set; }
     public List<AnnotationModel> Annotations { get; } = new();
     public List<PlacementModel> Placements { get; } = new();
-    public bool IsModified { get; set; }
 }

@@ -131,6 +131,5 @@ public sealed class DocumentService : IDocumentService
         using var output = new MemoryStream();
         doc.Save(output);
         document.Content = output.ToArray();
-        document.IsModified = true;
     }
 }

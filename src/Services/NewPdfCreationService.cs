@@ -1,5 +1,7 @@
 using System.Diagnostics;
 using ClosedXML.Excel;
+using DocumentFormat.OpenXml.Packaging;
+using DocumentFormat.OpenXml.Spreadsheet;
 using PdfSharp.Drawing;
 using PdfSharp.Pdf;
 using PdfSharp.Pdf.IO;
@@ -97,6 +99,14 @@ public sealed class NewPdfCreationService : INewPdfCreationService
             }
         }
         workbook.Save();
+        if (options.FitExcelToPageWidth)
+        {
+            // ClosedXML keeps a fitToPage="false" it finds (LibreOffice writes one), and the fit
+            // is then ignored.
+            using var document = SpreadsheetDocument.Open(copy, true);
+            foreach (var part in document.WorkbookPart!.WorksheetParts)
+                (part.Worksheet.SheetProperties ??= new()).PageSetupProperties = new PageSetupProperties { FitToPage = true };
+        }
         return copy;
     }
 

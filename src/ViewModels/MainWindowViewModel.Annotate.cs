@@ -153,7 +153,6 @@ public sealed partial class MainWindowViewModel
     private void AnnotationsChanged()
     {
         _displayFor = null;
-        Document!.IsModified = true;
         RenderCurrentPageAsync();
     }
 
@@ -235,7 +234,6 @@ public sealed partial class MainWindowViewModel
     {
         placement.PageIndex = CurrentPageIndex;
         Document!.Placements.Add(placement);
-        Document.IsModified = true;
         SelectedPlacement = placement;
     }
 
@@ -247,7 +245,6 @@ public sealed partial class MainWindowViewModel
     {
         placement.X = x;
         placement.Y = y;
-        Document!.IsModified = true;
         RefreshCurrentPagePlacements();
     }
 
@@ -255,14 +252,12 @@ public sealed partial class MainWindowViewModel
     {
         placement.Width = Math.Max(8, width);
         placement.Height = Math.Max(8, height);
-        Document!.IsModified = true;
         RefreshCurrentPagePlacements();
     }
 
     private void RemovePlacement(PlacementModel placement)
     {
         Document!.Placements.Remove(placement);
-        Document.IsModified = true;
         if (SelectedPlacement == placement) SelectedPlacement = null;
         RefreshCurrentPagePlacements();
     }

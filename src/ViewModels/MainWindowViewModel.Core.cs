@@ -117,6 +117,12 @@ public sealed partial class MainWindowViewModel
         OnPropertyChanged(nameof(PagePointHeight));
         OnPropertyChanged(nameof(PageWidth));
         OnPropertyChanged(nameof(PageHeight));
+        OnPropertyChanged(nameof(PreviousPageWidth));
+        OnPropertyChanged(nameof(PreviousPageHeight));
+        OnPropertyChanged(nameof(PreviousPageWorkAreaWidth));
+        OnPropertyChanged(nameof(NextPageWidth));
+        OnPropertyChanged(nameof(NextPageHeight));
+        OnPropertyChanged(nameof(NextPageWorkAreaWidth));
     }
 
     public Task RenderCurrentPageAsync() =>

@@ -64,8 +64,8 @@ public sealed partial class MainWindowViewModel
 
     partial void OnSearchQueryChanged(string value) => _ = SearchAsync();
 
-    /// <summary>Searches every page; the first hit becomes the active one.</summary>
-    public async Task SearchAsync()
+    /// <summary>Searches every page; the first hit, or else the current page's first, becomes the active one.</summary>
+    public async Task SearchAsync(bool goToFirstHit = true)
     {
         string query = SearchQuery;
         _searchHits = new();
@@ -82,20 +82,29 @@ public sealed partial class MainWindowViewModel
         SearchStatus = hits == null ? Strings.SearchNoText
             : hits.Count == 0 ? Strings.SearchNotFound
             : $"{hits.Count} {Strings.SearchMatchesSuffix}";
-        if (_searchHits.Count > 0) GoToHit(0);
+        if (_searchHits.Count == 0) return;
+        if (goToFirstHit) GoToHit(0);
+        else UpdateActiveHit();
     }
 
+    /// <summary>From the active hit, or from the current page when the active hit is on another.</summary>
     [RelayCommand]
     private void NextHit()
     {
-        if (_searchHits.Count > 0) GoToHit((_activeHit + 1) % _searchHits.Count);
+        if (_searchHits.Count == 0) return;
+        int next = ActiveHitShown ? _activeHit + 1 : _searchHits.FindIndex(hit => hit.PageIndex >= CurrentPageIndex);
+        GoToHit(next < 0 ? 0 : next % _searchHits.Count);
     }
 
     [RelayCommand]
     private void PreviousHit()
     {
-        if (_searchHits.Count > 0) GoToHit((_activeHit - 1 + _searchHits.Count) % _searchHits.Count);
+        if (_searchHits.Count == 0) return;
+        int previous = ActiveHitShown ? _activeHit - 1 : _searchHits.FindLastIndex(hit => hit.PageIndex <= CurrentPageIndex);
+        GoToHit(previous < 0 ? _searchHits.Count - 1 : previous);
     }
+
+    private bool ActiveHitShown => _activeHit >= 0 && _searchHits[_activeHit].PageIndex == CurrentPageIndex;
 
     private void GoToHit(int index)
     {
@@ -117,7 +126,7 @@ public sealed partial class MainWindowViewModel
     /// <summary>Keeps the active hit on the current page: the page's first hit when it is not.</summary>
     private void UpdateActiveHit()
     {
-        if (_activeHit >= 0 && _searchHits[_activeHit].PageIndex == CurrentPageIndex) return;
+        if (ActiveHitShown) return;
         int first = _searchHits.FindIndex(hit => hit.PageIndex == CurrentPageIndex);
         if (first < 0) return;
         _activeHit = first;

@@ -75,6 +75,8 @@ public sealed partial class MainWindowViewModel : ViewModelBase
         OnPropertyChanged(nameof(HasWorkspaceFile));
         OnPropertyChanged(nameof(HasUnsavedWorkspaceChanges));
         OnPropertyChanged(nameof(HasDocument));
+        // Search hits belong to the old pages: search again, staying on the current page.
+        if (IsSearchOpen) _ = SearchAsync(goToFirstHit: false);
 
         // The thumbnails are rebuilt before the render calls, which start without awaiting, so
         // this handler returns before any page has been drawn.

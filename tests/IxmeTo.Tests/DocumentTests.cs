@@ -59,7 +59,6 @@ public class DocumentTests
         vm.SaveDocumentAs(saved);
 
         Assert.Empty(vm.Document!.Annotations);
-        Assert.False(vm.Document.IsModified);
         using var doc = PdfReader.Open(saved, PdfDocumentOpenMode.Import);
         var note = Assert.Single(doc.Pages[0].Annotations.OfType<PdfAnnotation>());
         Assert.Equal("/Text", note.Elements.GetName("/Subtype"));

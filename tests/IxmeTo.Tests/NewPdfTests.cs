@@ -2,6 +2,7 @@ using ClosedXML.Excel;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Wordprocessing;
 using IxmeTo.Services;
+using Sheet = DocumentFormat.OpenXml.Spreadsheet;
 using PdfSharp.Pdf.IO;
 using Xunit;
 
@@ -17,14 +18,19 @@ public class NewPdfTests
         return path;
     }
 
+    /// <summary>A sheet with fitToPage="false" in its properties, as LibreOffice saves one.</summary>
     private static string MakeXlsx(string folder, int columns)
     {
         string path = Path.Combine(folder, $"tablo{columns}.xlsx");
-        using var workbook = new XLWorkbook();
-        var sheet = workbook.AddWorksheet("Sayfa1");
-        for (int c = 1; c <= columns; c++)
-            sheet.Cell(1, c).Value = c == 1 ? "ExcelMetni" : $"Sutun basligi {c}";
-        workbook.SaveAs(path);
+        using (var workbook = new XLWorkbook())
+        {
+            var sheet = workbook.AddWorksheet("Sayfa1");
+            for (int c = 1; c <= columns; c++)
+                sheet.Cell(1, c).Value = c == 1 ? "ExcelMetni" : $"Sutun basligi {c}";
+            workbook.SaveAs(path);
+        }
+        using var document = SpreadsheetDocument.Open(path, true);
+        document.WorkbookPart!.WorksheetParts.Single().Worksheet.SheetProperties = new Sheet.SheetProperties(new Sheet.PageSetupProperties { FitToPage = false });
         return path;
     }
 

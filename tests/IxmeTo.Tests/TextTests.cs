@@ -63,6 +63,31 @@ public class TextTests
     }
 
     [AvaloniaFact]
+    public async Task HitsStepFromTheShownPageAndFollowPageEdits()
+    {
+        var vm = new MainWindowViewModel();
+        vm.OpenFile(TestApp.MakePdf(TestApp.TempFolder(), ["istanbul istanbul", "yok", "istanbul", "istanbul"]));
+        vm.OpenSearchCommand.Execute(null);
+        vm.SearchQuery = "istanbul";
+        await vm.SearchAsync();
+        vm.NextPageCommand.Execute(null);
+        vm.NextHitCommand.Execute(null);
+        Assert.Equal(2, vm.CurrentPageIndex);
+        vm.LastPageCommand.Execute(null);
+        vm.CurrentPageIndex = 1;
+        vm.PreviousHitCommand.Execute(null);
+        Assert.Equal(0, vm.CurrentPageIndex);
+
+        vm.DeletePageCommand.Execute(null);
+        string two = "2 " + vm.Strings.SearchMatchesSuffix;
+        for (int i = 0; i < 100 && vm.SearchStatus != two; i++) await Task.Delay(20);
+        Assert.Equal((two, 0), (vm.SearchStatus, vm.CurrentPageIndex));
+        Assert.Empty(vm.SearchHitRects);
+        vm.NextHitCommand.Execute(null);
+        Assert.Equal(1, vm.CurrentPageIndex);
+    }
+
+    [AvaloniaFact]
     public async Task SearchInPdfWithoutTextSaysSo()
     {
         var vm = new MainWindowViewModel();

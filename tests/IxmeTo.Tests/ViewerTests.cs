@@ -67,6 +67,13 @@ public class ViewerTests
         vm.ViewportHeight = 600;
         vm.ZoomFitCommand.Execute(null);
         Assert.Equal(1.5, vm.ZoomLevel);
+
+        vm.NextPageCommand.Execute(null);
+        var changed = new List<string?>();
+        vm.PropertyChanged += (_, e) => changed.Add(e.PropertyName);
+        vm.ZoomInCommand.Execute(null);
+        Assert.Contains(nameof(vm.PreviousPageWorkAreaWidth), changed);
+        Assert.Contains(nameof(vm.NextPageHeight), changed);
     }
 
     [AvaloniaFact]
