@@ -53,8 +53,13 @@ public sealed partial class MainWindowViewModel
         }
     }
 
+    /// <summary>Raised also when the bar is open already, so that the window puts the cursor in the search box.</summary>
     [RelayCommand]
-    private void OpenSearch() => IsSearchOpen = HasDocument;
+    private void OpenSearch()
+    {
+        IsSearchOpen = HasDocument;
+        OnPropertyChanged(nameof(IsSearchOpen));
+    }
 
     private void CloseSearch()
     {

@@ -39,8 +39,8 @@ public partial class MainWindow : Window
         {
             if (args.PropertyName == nameof(MainWindowViewModel.IsSearchOpen) && ViewModel.IsSearchOpen)
                 Dispatcher.UIThread.Post(() => SearchBox.Focus());
-            // The previous page stands above the current one: scroll the current page into view.
-            if (args.PropertyName is nameof(MainWindowViewModel.CurrentPageIndex) or nameof(MainWindowViewModel.Document))
+            // The previous page stands above the current one and grows with the zoom: scroll the current page into view.
+            if (args.PropertyName is nameof(MainWindowViewModel.CurrentPageIndex) or nameof(MainWindowViewModel.Document) or nameof(MainWindowViewModel.ZoomLevel))
                 Dispatcher.UIThread.Post(() => PageScroller.Offset = PageScroller.Offset.WithY(PageView.Bounds.Y), DispatcherPriority.Background);
             // New thumbnails clear the list's selection: mark the current page again.
             if (args.PropertyName == nameof(MainWindowViewModel.Thumbnails))

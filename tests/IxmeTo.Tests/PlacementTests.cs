@@ -3,6 +3,7 @@ using Avalonia.Controls;
 using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
 using Avalonia.Input;
+using Avalonia.Threading;
 using IxmeTo.ViewModels;
 using IxmeTo.Views;
 using Xunit;
@@ -91,6 +92,9 @@ public class PlacementTests
         window.MouseUp(page, MouseButton.Left);
         window.KeyPress(Key.Delete, RawInputModifiers.None, PhysicalKey.Delete, null);
         Assert.Equal(1, vm.PageCount);
+        vm.OpenSearchCommand.Execute(null); // Ctrl+F with the bar open
+        Dispatcher.UIThread.RunJobs();
+        Assert.True(box.IsFocused);
     }
 
     [AvaloniaFact]

@@ -1,4 +1,6 @@
+using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
+using Avalonia.Threading;
 using IxmeTo.ViewModels;
 using Xunit;
 
@@ -74,6 +76,17 @@ public class ViewerTests
         vm.ZoomInCommand.Execute(null);
         Assert.Contains(nameof(vm.PreviousPageWorkAreaWidth), changed);
         Assert.Contains(nameof(vm.NextPageHeight), changed);
+    }
+
+    [AvaloniaFact]
+    public void ZoomKeepsTheCurrentPageInView()
+    {
+        var (vm, window) = TestApp.ShowWindow(TestApp.MakePdf(TestApp.TempFolder(), ["one", "two"]));
+        vm.NextPageCommand.Execute(null);
+        Dispatcher.UIThread.RunJobs();
+        vm.ZoomLevel = 4;
+        Dispatcher.UIThread.RunJobs();
+        Assert.Equal(window.FindControl<Control>("PageView")!.Bounds.Y, window.FindControl<ScrollViewer>("PageScroller")!.Offset.Y);
     }
 
     [AvaloniaFact]
