@@ -61,8 +61,36 @@ public sealed class DocumentService : IDocumentService
         }
     }
 
-    public void RotatePage(PdfDocumentModel document, int pageIndex) =>
-        Edit(document, doc => doc.Pages[pageIndex].Rotate = (doc.Pages[pageIndex].Rotate + 90) % 360);
+    /// <summary>
+    /// Turns the page as shown a quarter clockwise: a point (x, y) of the shown page of height H is
+    /// at (H - y, x) after. The page's marks turn with it; callout boxes and placements stay upright
+    /// and only their centre moves, a comment stays at its anchor.
+    /// </summary>
+    public void RotatePage(PdfDocumentModel document, int pageIndex)
+    {
+        double height = 0;
+        Edit(document, doc =>
+        {
+            var page = doc.Pages[pageIndex];
+            height = page.Rotate % 180 == 0 ? page.Height.Point : page.Width.Point;
+            page.Rotate = (page.Rotate + 90) % 360;
+        });
+        (double X, double Y) Upright(double x, double y, double width, double boxHeight) =>
+            (height - y - (boxHeight + width) / 2, x + (width - boxHeight) / 2);
+        foreach (var a in document.Annotations.Where(a => a.PageIndex == pageIndex))
+        {
+            if (a.Type is AnnotationType.Callout or AnnotationType.Note)
+            {
+                (a.AnchorX, a.AnchorY) = (height - a.AnchorY, a.AnchorX);
+                (a.X, a.Y) = a.Type == AnnotationType.Note ? (a.AnchorX, a.AnchorY) : Upright(a.X, a.Y, a.Width, a.Height);
+                continue;
+            }
+            a.Points = a.Points.Select(p => new Avalonia.Point(a.Height - p.Y, p.X)).ToList();
+            (a.X, a.Y, a.Width, a.Height) = (height - a.Y - a.Height, a.X, a.Height, a.Width);
+        }
+        foreach (var p in document.Placements.Where(p => p.PageIndex == pageIndex))
+            (p.X, p.Y) = Upright(p.X, p.Y, p.Width, p.Height);
+    }
 
     /// <summary>
     /// The page's annotations and placements go with it; those of later pages move up one page.

@@ -231,16 +231,17 @@ public sealed partial class MainWindowViewModel
         {
             var loaded = _workspaceService.LoadWorkspace(path);
             OpenFile(loaded.PdfPath);
-            _workspacePath = path;
             if (string.IsNullOrEmpty(loaded.Manifest.NotebookXaml))
                 NotebookText = loaded.Manifest.NotebookText;
             else
                 NotebookXaml = loaded.Manifest.NotebookXaml;
+            _workspacePath = path;
             SetWorkspaceClean();
             StatusMessage = $"{Path.GetFileName(path)} açıldı";
         }
         catch (Exception ex)
         {
+            SyncNotebookXaml(); // XAML that could not be read does not stay in NotebookXaml
             StatusMessage = "Çalışma açılamadı: " + ex.Message;
         }
     }

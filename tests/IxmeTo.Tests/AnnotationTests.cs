@@ -61,6 +61,15 @@ public class AnnotationTests
             Assert.True(inside > 50, $"{name}: {inside} pixels inside");
             Assert.True(outside == 0, $"{name}: {outside} pixels outside");
         }
+        if (!rotated) return;
+        // A highlight made before Ctrl+R stays over its text: all ink is in the turned area.
+        var before = new MainWindowViewModel();
+        before.OpenFile(TestApp.MakePdf(TestApp.TempFolder(), ["ALPHA"]));
+        before.IsHighlightMode = true;
+        await before.PageDraggedAsync([new(66, 84), new(118, 106)]);
+        before.RotatePageCommand.Execute(null);
+        var (ink, stray) = InkAfterSave(before, new(842 - 106, 66, 842 - 84, 118));
+        Assert.True(ink > 50 && stray == 0, $"{ink} pixels inside, {stray} outside");
     }
 
     [AvaloniaFact]

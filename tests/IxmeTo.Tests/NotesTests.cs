@@ -120,8 +120,12 @@ public class NotesTests
         var reopened = new MainWindowViewModel();
         string broken = Path.Combine(folder, "bozuk.hll");
         new HllWorkspaceService().SaveWorkspace(broken, vm.Document!.FilePath, new HllWorkspaceModel { NotebookXaml = "<Notebook" });
-        reopened.OpenFile(broken);
-        Assert.Contains("Çalışma açılamadı", reopened.StatusMessage);
+        for (int i = 0; i < 2; i++)
+        {
+            reopened.OpenFile(broken);
+            Assert.Contains("Çalışma açılamadı", reopened.StatusMessage);
+            Assert.False(reopened.HasWorkspaceFile);
+        }
         reopened.OpenFile(hll);
         Assert.Equal(("not", TextAlignment.Right, 1), (reopened.NotebookText, reopened.NotebookAlignment, reopened.PageCount));
         Assert.Contains("Belge", TestApp.PageTexts(reopened.Document!.FilePath)[0]);
