@@ -50,10 +50,14 @@ public sealed class DigitalSignatureService : IDigitalSignatureService
         if (string.IsNullOrEmpty(outputPath)) throw new ArgumentException("Çıktı yolu boş.", nameof(outputPath));
 
         // The current document is saved to a unique temp file, and that file is signed. The temp
-        // file is deleted in the finally block.
+        // file is deleted in the finally block. With no marks to write, its bytes are copied as
+        // they are, since a rewrite would break the signatures they already hold.
         string tempSource = Path.Combine(Path.GetTempPath(),
             $"caldarix_sign_{Guid.NewGuid():N}.pdf");
-        _documentService.SaveCopy(document, tempSource);
+        if (document.Annotations.Count == 0 && document.Placements.Count == 0)
+            File.WriteAllBytes(tempSource, document.Content);
+        else
+            _documentService.SaveCopy(document, tempSource);
 
         PdfReader? reader = null;
         FileStream? fileStream = null;
@@ -63,8 +67,8 @@ public sealed class DigitalSignatureService : IDigitalSignatureService
             var (cert, _) = LoadP12(p12Path, password);
             reader = new PdfReader(tempSource);
             fileStream = new FileStream(outputPath, FileMode.Create);
-            // '\0' keeps the source PDF version.
-            stamper = PdfStamper.CreateSignature(reader, fileStream, '\0');
+            // '\0' keeps the source PDF version; append mode leaves earlier signatures valid.
+            stamper = PdfStamper.CreateSignature(reader, fileStream, '\0', null, true);
 
             var appearance = stamper.SignatureAppearance;
             appearance.Reason = reason ?? string.Empty;
@@ -81,9 +85,12 @@ public sealed class DigitalSignatureService : IDigitalSignatureService
             float margin = 36f;
             float llx = pageSize.Right - sigWidth - margin;
             float lly = margin;
+            // A document signed before already holds the field, so the next free name is taken.
+            string fieldName = "CaldarixImza";
+            for (int n = 2; reader.AcroFields.GetFieldItem(fieldName) != null; n++) fieldName = "CaldarixImza" + n;
             appearance.SetVisibleSignature(
                 new Rectangle(llx, lly, llx + sigWidth, lly + sigHeight),
-                pageNum, "CaldarixImza");
+                pageNum, fieldName);
 
             string displayName = string.IsNullOrWhiteSpace(signerDisplayName)
                 ? ExtractCommonName(cert.SubjectDN.ToString())
@@ -108,8 +115,10 @@ public sealed class DigitalSignatureService : IDigitalSignatureService
         }
         finally
         {
-            // The stamper is closed before its output stream and the reader are released.
-            stamper?.Close();
+            // The stamper is closed before its output stream and the reader are released. It is
+            // still open only after a failure, and an error from closing it does not hide that one.
+            try { stamper?.Close(); }
+            catch { }
             fileStream?.Dispose();
             reader?.Close();
 

@@ -35,6 +35,15 @@ public class SignatureTests
         reader.Close();
         Assert.Contains("Onaylandi", TestApp.PageTexts(output)[0]);
         Assert.Equal(output, vm.Document!.FilePath);
+
+        // Signing the signed file again keeps the first signature valid.
+        string twice = output.Replace(".pdf", "2.pdf");
+        Assert.True(vm.SignDocument(twice, Path.Combine(Data, "signer.p12"), "test123", "", ""));
+        reader = new iTextSharp.text.pdf.PdfReader(twice);
+        var names = reader.AcroFields.GetSignatureNames();
+        Assert.Equal(2, names.Count);
+        Assert.All(names, n => Assert.True(reader.AcroFields.VerifySignature(n).Verify()));
+        reader.Close();
     }
 
     [AvaloniaFact]
