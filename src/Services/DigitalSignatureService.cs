@@ -77,7 +77,8 @@ public sealed class DigitalSignatureService : IDigitalSignatureService
             appearance.Acro6Layers = true;
 
             // The signature box is 220 × 90 pt, 36 pt from the right and bottom edges of the last
-            // page. On a 595 pt wide page it spans x 339–559 and y 36–126.
+            // page. On a 595 pt wide page it spans x 339–559 and y 36–126. Each later signature's
+            // box stands 10 pt above the one before it.
             int pageNum = reader.NumberOfPages;
             var pageSize = reader.GetPageSize(pageNum);
             float sigWidth = 220f;
@@ -87,7 +88,11 @@ public sealed class DigitalSignatureService : IDigitalSignatureService
             float lly = margin;
             // A document signed before already holds the field, so the next free name is taken.
             string fieldName = "CaldarixImza";
-            for (int n = 2; reader.AcroFields.GetFieldItem(fieldName) != null; n++) fieldName = "CaldarixImza" + n;
+            for (int n = 2; reader.AcroFields.GetFieldItem(fieldName) != null; n++)
+            {
+                fieldName = "CaldarixImza" + n;
+                lly += sigHeight + 10f;
+            }
             appearance.SetVisibleSignature(
                 new Rectangle(llx, lly, llx + sigWidth, lly + sigHeight),
                 pageNum, fieldName);

@@ -43,6 +43,8 @@ public class SignatureTests
         var names = reader.AcroFields.GetSignatureNames();
         Assert.Equal(2, names.Count);
         Assert.All(names, n => Assert.True(reader.AcroFields.VerifySignature(n).Verify()));
+        // The second box stands above the first, so neither covers the other.
+        Assert.True(reader.AcroFields.GetFieldPositions("CaldarixImza2")[2] > reader.AcroFields.GetFieldPositions("CaldarixImza")[4]);
         reader.Close();
     }
 
